@@ -1,3 +1,4 @@
+using Installer.Tools;
 using Microsoft.Win32;
 using System;
 using System.Globalization;

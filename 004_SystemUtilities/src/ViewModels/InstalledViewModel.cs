@@ -1,7 +1,7 @@
 using Microsoft.Win32;
 using SystemUtilities.Enums;
-using SystemUtilities.Helpers;
 using SystemUtilities.Models;
+using SystemUtilities.Resources;
 using SystemUtilities.Services;
 using SystemUtilities.Tools;
 using SystemUtilities.ViewModels.Commands;
@@ -68,7 +68,7 @@ namespace SystemUtilities.ViewModels
         #region constructor
         public InstalledViewModel()
         {
-            SetViewModelProperties(Strings.InstalledViewModelTitle, "Installed.png", "b5d674c3e71042a766bccab150bd136dO0ND0AA4B2411E3BCB38B6D6FF0C3197F8", "false");
+            SetViewModelProperties(Strings.ViewModelNameInstalled, "Installed.png", "b5d674c3e71042a766bccab150bd136dO0ND0AA4B2411E3BCB38B6D6FF0C3197F8", "false");
 
             // Must come before the collection is created; the setter's filter call relies on the
             // null check for this first run.
@@ -315,7 +315,7 @@ namespace SystemUtilities.ViewModels
             return null;
         }
 
-        private BitmapSource TryToGetIcon(string iconLocation)
+        internal static BitmapSource TryToGetIcon(string iconLocation)
         {
             if (!string.IsNullOrWhiteSpace(iconLocation))
             {

@@ -117,10 +117,11 @@ namespace SystemUtilities.ViewModels
         public void OpenJunkAlertDialog(string message)
         {
             // Expects "a;b;c" with three integer fields; fewer fields or non-numbers throw. For
-            // example "1024;5;2048" formats the three values with ConvertBytesToString.
+            // example "1024;5;2048" formats the two sizes with ConvertBytesToString and keeps the
+            // element count as a number.
             string[] data = message.Split(';');
             string clearedSize = ConvertBytesToString(long.Parse(data[0]));
-            string clearedElements = ConvertBytesToString(long.Parse(data[1]));
+            string clearedElements = long.Parse(data[1]).ToString();
             string scannedSize = ConvertBytesToString(long.Parse(data[2]));
 
             string declaration = string.Format(Language.Instance["disk_cleared_message"], clearedSize, clearedElements, scannedSize);

@@ -133,6 +133,8 @@ namespace SystemUtilities.ViewModels
 
         private void ScanSelectedFolder(string path)
         {
+            CurrentDrive = new DriveInfo(Path.GetPathRoot(path));
+            CalculateFreeSpace();
             new System.Threading.Thread(() =>
             {
                 // Update the initial UI status
@@ -392,9 +394,9 @@ namespace SystemUtilities.ViewModels
         {
             if (sElement != null && !string.IsNullOrWhiteSpace(sElement.Path) && Directory.Exists(sElement.Path))
             {
-                DialogResult dialogResult = DialogService.ShowYesNoDialog(string.Format(Language.Instance["directoryscanner_rescan_confirmation"], sElement.Name));
+                UserInput dialogResult = DialogService.ShowYesNoDialog(string.Format(Language.Instance["directoryscanner_rescan_confirmation"], sElement.Name));
 
-                if (dialogResult == DialogResult.Yes)
+                if (dialogResult == UserInput.Yes)
                 {
                     ScanSelectedFolder(sElement.Path);
                 }
@@ -413,6 +415,8 @@ namespace SystemUtilities.ViewModels
 
             if (!string.IsNullOrWhiteSpace(pathToScan))
             {
+                CurrentDrive = new DriveInfo(Path.GetPathRoot(pathToScan));
+                CalculateFreeSpace();
                 // Start the main scanner thread
                 new System.Threading.Thread(() =>
                 {
