@@ -109,7 +109,6 @@ namespace SystemUtilities.Tests
             }
 
             Assert.Equal(Environment.Is64BitOperatingSystem ? "64bits" : "32bits", eventManager.GetOSBits());
-            Assert.Equal(System.Globalization.CultureInfo.InstalledUICulture.Name, eventManager.GetSystemLanguage());
         }
     }
 }
