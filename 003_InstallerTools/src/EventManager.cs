@@ -433,7 +433,7 @@ namespace Installer.Tools
             return true;
         }
 
-        internal string HashString(string stringToHash)
+        internal static string HashString(string stringToHash)
         {
             //For SHA256:
             SHA256Managed hash = new SHA256Managed();

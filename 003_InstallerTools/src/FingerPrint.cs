@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.NetworkInformation;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace Installer.Tools
 {
@@ -24,10 +22,7 @@ namespace Installer.Tools
 
             string machine = Environment.MachineName + "|" + Environment.ProcessorCount + "|" + Environment.OSVersion.VersionString + "|" + macAddresses;
 
-            using (SHA256 sha256 = SHA256.Create())
-            {
-                return string.Concat(sha256.ComputeHash(Encoding.UTF8.GetBytes(machine)).Select(b => b.ToString("x2")));
-            }
+            return EventManager.HashString(machine);
         }
     }
 }

@@ -4,7 +4,6 @@ using SystemUtilities.Resources;
 using System;
 using System.ComponentModel;
 using System.Globalization;
-using System.Threading;
 
 namespace SystemUtilities.Tools
 {
@@ -27,16 +26,9 @@ namespace SystemUtilities.Tools
 
         public static void Change(AvailableLanguages language)
         {
-            CultureInfo culture = CultureInfo.GetCultureInfo(CultureNames[(int)language]);
-            Strings.Culture = culture;
-            Thread.CurrentThread.CurrentUICulture = culture;
-            CultureInfo.DefaultThreadCurrentUICulture = culture;
-
-            Settings.Default.Language = culture.Name;
+            Apply(language);
+            Settings.Default.Language = CultureNames[(int)language];
             Settings.Default.Save();
-
-            // "Item[]" tells bindings on the indexer that every key may have a new text.
-            Instance.PropertyChanged?.Invoke(Instance, new PropertyChangedEventArgs("Item[]"));
         }
 
         /// <summary>
@@ -47,8 +39,15 @@ namespace SystemUtilities.Tools
             int saved = Array.IndexOf(CultureNames, Settings.Default.Language);
             if (saved >= 0)
             {
-                Change((AvailableLanguages)saved);
+                Apply((AvailableLanguages)saved);
             }
+        }
+
+        private static void Apply(AvailableLanguages language)
+        {
+            Strings.Culture = CultureInfo.GetCultureInfo(CultureNames[(int)language]);
+            // "Item[]" tells bindings on the indexer that every key may have a new text.
+            Instance.PropertyChanged?.Invoke(Instance, new PropertyChangedEventArgs("Item[]"));
         }
     }
 }
