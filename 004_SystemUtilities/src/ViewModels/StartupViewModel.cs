@@ -68,7 +68,11 @@ namespace SystemUtilities.ViewModels
             try
             {
                 LoadStartupPrograms(RegistryHive.CurrentUser, RegistryView.Default);
-                LoadStartupPrograms(RegistryHive.LocalMachine, RegistryView.Registry32);
+                // On 32-bit Windows both views give the same key, so it is read once.
+                if (Environment.Is64BitOperatingSystem)
+                {
+                    LoadStartupPrograms(RegistryHive.LocalMachine, RegistryView.Registry32);
+                }
                 LoadStartupPrograms(RegistryHive.LocalMachine, RegistryView.Registry64);
             }
             catch (SecurityException e)
@@ -78,7 +82,7 @@ namespace SystemUtilities.ViewModels
         }
 
         /// <summary>
-        /// Writes the program's Enabled into StartupApproved\Run as Windows reads it at sign-in: 12
+        /// Writes the program's Enabled into its approval record as Windows reads it at sign-in: 12
         /// bytes whose first one is 02 for enabled and 03 for disabled, followed by the time it was
         /// disabled.
         /// </summary>
@@ -93,8 +97,7 @@ namespace SystemUtilities.ViewModels
 
             try
             {
-                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(startupProgram.KeyContext, startupProgram.KeyView))
-                using (RegistryKey approvedKey = baseKey.CreateSubKey(StartupApprovedKey))
+                using (RegistryKey approvedKey = OpenApprovedKey(startupProgram.KeyContext, startupProgram.KeyView, true))
                 {
                     approvedKey.SetValue(startupProgram.Name, record, RegistryValueKind.Binary);
                 }
@@ -132,7 +135,7 @@ namespace SystemUtilities.ViewModels
         {
             using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view))
             using (RegistryKey runKey = baseKey.OpenSubKey(RunKey))
-            using (RegistryKey approvedKey = baseKey.OpenSubKey(StartupApprovedKey))
+            using (RegistryKey approvedKey = OpenApprovedKey(hive, view, false))
             {
                 if (runKey == null)
                 {
@@ -163,6 +166,20 @@ namespace SystemUtilities.ViewModels
                     }
                     catch { }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Opens the key that holds the approval records of the Run entries in this hive and view.
+        /// Windows keeps those of HKLM's 32-bit entries in StartupApproved\Run32 of the 64-bit view.
+        /// </summary>
+        private static RegistryKey OpenApprovedKey(RegistryHive hive, RegistryView view, bool writable)
+        {
+            bool run32 = hive == RegistryHive.LocalMachine && view == RegistryView.Registry32;
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, run32 ? RegistryView.Registry64 : view))
+            {
+                string name = run32 ? StartupApprovedKey + "32" : StartupApprovedKey;
+                return writable ? baseKey.CreateSubKey(name) : baseKey.OpenSubKey(name);
             }
         }
 
