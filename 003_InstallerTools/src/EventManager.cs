@@ -91,10 +91,9 @@ namespace Installer.Tools
         /// </summary>
         public string CreateEventJson(EventConfig config, EventType type, EventData data)
         {
-            // This writes back into the caller's EventData, so building the JSON twice from the
-            // same object encodes the message twice (a space becomes "+", then "%2b"). Null or
-            // whitespace becomes "".
-            data.ErrorMessage = UrlEncodeString(data.ErrorMessage);
+            // The encoded message is kept apart from the caller's EventData, which is left as it
+            // is. Null or whitespace becomes "".
+            string errorMessage = UrlEncodeString(data.ErrorMessage);
 
             string eventJson = "{";
 
@@ -153,7 +152,7 @@ namespace Installer.Tools
                     eventJson += "\"" + config.Parameters.EventName + "\": \"" + config.Events.AppUpdateErrorRegistered + "\"" + ",";
                     eventJson += "\"" + config.Parameters.SoftwareId + "\": \"" + data.SoftwareId + "\",";
                     eventJson += "\"" + config.Parameters.NewVersion + "\": \"" + data.NewVersion + "\"" + ",";
-                    eventJson += "\"" + config.Parameters.ErrorMessage + "\": \"" + data.ErrorMessage + "\"" + ",";
+                    eventJson += "\"" + config.Parameters.ErrorMessage + "\": \"" + errorMessage + "\"" + ",";
                     eventJson += "\"" + config.Parameters.CurrentVersion + "\": \"" + data.CurrentVersion + "\"";
                     break;
                     
@@ -165,7 +164,7 @@ namespace Installer.Tools
                 case EventType.AppGenericErrorOccured:
                     eventJson += "\"" + config.Parameters.EventName + "\": \"" + config.Events.AppGenericErrorOccured + "\",";
                     eventJson += "\"" + config.Parameters.SoftwareId + "\": \"" + data.SoftwareId + "\",";
-                    eventJson += "\"" + config.Parameters.ErrorMessage + "\": \"" + data.ErrorMessage + "\",";
+                    eventJson += "\"" + config.Parameters.ErrorMessage + "\": \"" + errorMessage + "\",";
                     // FatalError is written through string concatenation, so a bool arrives as
                     // "True" or "False" in quotes, not as a JSON boolean.
                     eventJson += "\"" + config.Parameters.FatalError + "\": \"" + data.FatalError + "\"";

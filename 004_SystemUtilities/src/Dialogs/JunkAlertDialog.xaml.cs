@@ -15,9 +15,10 @@ namespace SystemUtilities.Dialogs
             this.mainViewModel = mainViewModel;
             TextView.Text = text;
             // The timer fires after 20000 ms, so the alert closes itself after 20 seconds unless a
-            // button closes it first.
+            // button closes it first. Closing the alert, either way, disposes the timer.
             Timer timer = new Timer(20000);
             timer.Elapsed += Timer_Elapsed;
+            Closed += (sender, e) => timer.Dispose();
             timer.Start();
         }
 

@@ -77,9 +77,8 @@ namespace SystemUtilities.Tools
         {
             // Only ErrorMessage is URL-encoded before being embedded. A null or whitespace message
             // becomes an empty string, and an encoding failure becomes the literal
-            // "UrlEncodeError". The caller's EventData object is modified in place, so calling
-            // this twice on the same data encodes the message twice.
-            data.ErrorMessage = UrlEncodeString(data.ErrorMessage);
+            // "UrlEncodeError". The caller's EventData object is left as it is.
+            string errorMessage = UrlEncodeString(data.ErrorMessage);
             // The JSON is built by plain string concatenation. Every field except ErrorMessage is
             // inserted raw, so a quote or backslash in any other value ends up unescaped in the
             // body.
@@ -145,7 +144,7 @@ namespace SystemUtilities.Tools
                         content += $"\"{config.Parameters.EventName}\":\"{config.Events.AppUpdateErrorRegistered}\",";
                         content += $"\"{config.Parameters.SoftwareId}\":\"{data.SoftwareId}\",";
                         content += $"\"{config.Parameters.NewVersion}\":\"{data.NewVersion}\",";
-                        content += $"\"{config.Parameters.ErrorMessage}\":\"{data.ErrorMessage}\",";
+                        content += $"\"{config.Parameters.ErrorMessage}\":\"{errorMessage}\",";
                         content += $"\"{config.Parameters.CurrentVersion}\":\"{data.CurrentVersion}\"";
                         break;
                     }
@@ -159,7 +158,7 @@ namespace SystemUtilities.Tools
                     {
                         content += $"\"{config.Parameters.EventName}\":\"{config.Events.AppGenericErrorOccured}\",";
                         content += $"\"{config.Parameters.SoftwareId}\":\"{data.SoftwareId}\",";
-                        content += $"\"{config.Parameters.ErrorMessage}\":\"{data.ErrorMessage}\",";
+                        content += $"\"{config.Parameters.ErrorMessage}\":\"{errorMessage}\",";
                         content += $"\"{config.Parameters.FatalError}\":\"{data.FatalError}\"";
                         break;
                     }

@@ -6,6 +6,7 @@ using SystemUtilities.ViewModels.Commands;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -480,9 +481,10 @@ namespace SystemUtilities.ViewModels
                 // Delete files of the main directory directly
                 foreach (FileInfo file in mainDirectory.GetFiles())
                 {
-                    // The first file that cannot be deleted, for example one that is locked, ends
-                    // this loop. Later files in the same directory are then skipped.
-                    file.Delete();
+                    // A file that cannot be deleted, for example one that is locked, is skipped,
+                    // and the loop goes on with the next file.
+                    try { file.Delete(); }
+                    catch (Exception) { }
                 }
             }
             catch (Exception) { }
@@ -499,12 +501,15 @@ namespace SystemUtilities.ViewModels
                 foreach (DirectoryInfo subdirectory in mainDirectory.GetDirectories())
                 {
                     // Files and nested folders are emptied before subdirectory.Delete() runs,
-                    // because this overload removes only empty directories. If any Delete throws,
-                    // the catch ends the loop, and the remaining siblings at this level are left
-                    // untouched.
-                    DeleteFilesFromDirectory(subdirectory);
-                    DeleteDirectoriesFromDirectory(subdirectory);
-                    subdirectory.Delete();
+                    // because this overload removes only empty directories. A folder that still
+                    // holds something is kept, and the loop goes on with its siblings.
+                    try
+                    {
+                        DeleteFilesFromDirectory(subdirectory);
+                        DeleteDirectoriesFromDirectory(subdirectory);
+                        subdirectory.Delete();
+                    }
+                    catch (Exception) { }
                 }
             }
             catch (Exception) { }
@@ -743,8 +748,11 @@ namespace SystemUtilities.ViewModels
                     {
                         // This ends matching processes without letting them save state. It is
                         // reached only after the user has agreed to close the browsers, or when no
-                        // browser window was open.
-                        process.Kill();
+                        // browser window was open. A child process that has already exited, or is
+                        // exiting, because its parent was killed is passed over.
+                        try { process.Kill(); }
+                        catch (InvalidOperationException) { }
+                        catch (Win32Exception) { }
                     }
                 }
             }

@@ -134,7 +134,7 @@ namespace SystemUtilities.ViewModels
                                             // EstimatedSize stays 0 when the value is missing or
                                             // not numeric.
                                             _ = double.TryParse(programmKey.GetValue("EstimatedSize", "").ToString(), out double estimatedSize);
-                                            bool uninstallerIsMsi = uninstallString.Contains("msiexec");
+                                            bool uninstallerIsMsi = uninstallString.IndexOf("msiexec", StringComparison.OrdinalIgnoreCase) >= 0;
                                             string iconLocation = programmKey.GetValue("DisplayIcon", "").ToString().Replace("\"", "");
 
                                             BitmapSource icon = GetIcon(uninstallString, uninstallerIsMsi, iconLocation);
@@ -176,7 +176,7 @@ namespace SystemUtilities.ViewModels
         {
             // The executable path ends after ".exe"; everything after is passed as arguments.
             // Strings where ".exe" is missing or at position 0 are not run.
-            int pathWithoutArgumentsPoint = programmToUninstall.UninstallString.IndexOf(".exe", StringComparison.Ordinal);
+            int pathWithoutArgumentsPoint = programmToUninstall.UninstallString.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
             if (pathWithoutArgumentsPoint >= 1)
             {
                 string argument = programmToUninstall.UninstallString.Substring(pathWithoutArgumentsPoint + 4);
@@ -249,7 +249,7 @@ namespace SystemUtilities.ViewModels
                 // For non-MSI uninstallers the path runs up to and including ".exe"; if ".exe" is
                 // absent IndexOf gives -1 and the substring is "abc" style first three characters,
                 // which then fails File.Exists.
-                int uninstallerEndingPosition = programmUninstaller.IndexOf(".exe", StringComparison.Ordinal);
+                int uninstallerEndingPosition = programmUninstaller.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
                 string uninstallerPath = programmUninstaller.Substring(0, uninstallerEndingPosition + 4);
 
                 icon = TryToGetIcon(uninstallerPath);
@@ -306,6 +306,7 @@ namespace SystemUtilities.ViewModels
             if (descriptorFolder != null)
             {
                 string possibleMsiIconLocation = descriptorFolder.GetValue("", "").ToString();
+                descriptorFolder.Close();
                 if (File.Exists(possibleMsiIconLocation))
                 {
                     return possibleMsiIconLocation;

@@ -148,7 +148,7 @@ namespace SystemUtilities.ViewModels
                 ScanFolderContents(mainFolder, true);
                 // Indicate scan done
                 Application.Current.Dispatcher.Invoke(new Action(EndScan));
-            }).Start();
+            }) { IsBackground = true }.Start();
         }
 
         private void ScanFolderContents(SElement folder, bool mainFolder = false)
@@ -200,6 +200,8 @@ namespace SystemUtilities.ViewModels
                     }
                 }
                 catch (UnauthorizedAccessException) { folder.AuthError = true; }
+                // A folder removed during the scan, or a path too long to read, is left out.
+                catch (IOException) { }
             }
         }
 
@@ -423,7 +425,7 @@ namespace SystemUtilities.ViewModels
                     Application.Current.Dispatcher.Invoke(() => { FolderCount = 0; });
                     Application.Current.Dispatcher.Invoke(() => { FileCount = 0; });
                     Scanner(pathToScan);
-                }).Start();
+                }) { IsBackground = true }.Start();
             }
         }
 
@@ -478,6 +480,7 @@ namespace SystemUtilities.ViewModels
                 }
             }
             catch (UnauthorizedAccessException) { parentFolder.AuthError = true; }
+            catch (IOException) { }
         }
 
         private void AddAndScanFile(SElement parentFolder, string childFilePath)
