@@ -503,12 +503,9 @@ namespace SystemUtilities.ViewModels
                     // Files and nested folders are emptied before subdirectory.Delete() runs,
                     // because this overload removes only empty directories. A folder that still
                     // holds something is kept, and the loop goes on with its siblings.
-                    try
-                    {
-                        DeleteFilesFromDirectory(subdirectory);
-                        DeleteDirectoriesFromDirectory(subdirectory);
-                        subdirectory.Delete();
-                    }
+                    DeleteFilesFromDirectory(subdirectory);
+                    DeleteDirectoriesFromDirectory(subdirectory);
+                    try { subdirectory.Delete(); }
                     catch (Exception) { }
                 }
             }
