@@ -142,17 +142,17 @@ namespace Installer.Tools
                     break;
 
                 case EventType.AppUpdateSuccessfullyInstalled:
-                    eventJson += "\"" + config.Parameters.EventName + "\": \"" + config.Events.AppUpdateSuccessfullyInstalled + "\"" + ",";
+                    eventJson += "\"" + config.Parameters.EventName + "\": \"" + config.Events.AppUpdateSuccessfullyInstalled + "\",";
                     eventJson += "\"" + config.Parameters.SoftwareId + "\": \"" + data.SoftwareId + "\",";
                     eventJson += "\"" + config.Parameters.NewVersion + "\": \"" + data.NewVersion + "\",";
                     eventJson += "\"" + config.Parameters.CurrentVersion + "\": \"" + data.CurrentVersion + "\"";
                     break;
                     
                 case EventType.AppUpdateErrorRegistered:
-                    eventJson += "\"" + config.Parameters.EventName + "\": \"" + config.Events.AppUpdateErrorRegistered + "\"" + ",";
+                    eventJson += "\"" + config.Parameters.EventName + "\": \"" + config.Events.AppUpdateErrorRegistered + "\",";
                     eventJson += "\"" + config.Parameters.SoftwareId + "\": \"" + data.SoftwareId + "\",";
-                    eventJson += "\"" + config.Parameters.NewVersion + "\": \"" + data.NewVersion + "\"" + ",";
-                    eventJson += "\"" + config.Parameters.ErrorMessage + "\": \"" + errorMessage + "\"" + ",";
+                    eventJson += "\"" + config.Parameters.NewVersion + "\": \"" + data.NewVersion + "\",";
+                    eventJson += "\"" + config.Parameters.ErrorMessage + "\": \"" + errorMessage + "\",";
                     eventJson += "\"" + config.Parameters.CurrentVersion + "\": \"" + data.CurrentVersion + "\"";
                     break;
                     
@@ -219,7 +219,7 @@ namespace Installer.Tools
 
             // When the folder or file name is blank, nothing is read and a new ID is derived each
             // time.
-            if ((!string.IsNullOrWhiteSpace(idsFolder) == true) && (string.IsNullOrWhiteSpace(installerIdFileName) == false))
+            if (!string.IsNullOrWhiteSpace(idsFolder) && !string.IsNullOrWhiteSpace(installerIdFileName))
             { 
                 config.InstallerId = ReadAnyId(idsFolder, installerIdFileName); 
             }
@@ -309,7 +309,7 @@ namespace Installer.Tools
 
             // Both parts must be non-blank before Path.Combine is attempted; otherwise a fresh
             // fingerprint is generated without reading.
-            if ((!string.IsNullOrWhiteSpace(idsFolder) == true) && (!string.IsNullOrWhiteSpace(fingerPrintFileName) == true))
+            if (!string.IsNullOrWhiteSpace(idsFolder) && !string.IsNullOrWhiteSpace(fingerPrintFileName))
             {
                 result = ReadAnyId(idsFolder, fingerPrintFileName);
             }
@@ -338,10 +338,10 @@ namespace Installer.Tools
         {
             // Any blank part gives null instead of an ID such as "tec-pup--installer", which would
             // collide across machines.
-            if ((string.IsNullOrWhiteSpace(module) == true) ||
-                (string.IsNullOrWhiteSpace(app) == true) ||
-                (string.IsNullOrWhiteSpace(fingerPrint) == true) ||
-                (string.IsNullOrWhiteSpace(source) == true))
+            if (string.IsNullOrWhiteSpace(module) ||
+                string.IsNullOrWhiteSpace(app) ||
+                string.IsNullOrWhiteSpace(fingerPrint) ||
+                string.IsNullOrWhiteSpace(source))
             {
                 return null;
             }
