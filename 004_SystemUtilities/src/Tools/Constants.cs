@@ -49,11 +49,11 @@ namespace SystemUtilities.Tools
 
         // Chrome: the registry value holding its icon, the rest relative to the local application data folder
         public const string CHROME_REGISTRY_PATH = @"HKEY_CLASSES_ROOT\ChromeHTML\DefaultIcon";
-        public const string BROWSER_DATA_VENDOR_PATH = @"Google\Chrome\User Data\Default\History";
-        public const string BROWSER_DATA_VENDOR_PATH_2 = @"Google\Chrome\User Data\Profile 1\History";
+        public const string CHROME_HISTORY_PATH = @"Google\Chrome\User Data\Default\History";
+        public const string CHROME_HISTORY_PATH_2 = @"Google\Chrome\User Data\Profile 1\History";
         public const string USER_DATA_PATH = @"Google\Chrome\User Data\Default\Visited Links";
         public const string NETWORK_PATH = @"Google\Chrome\User Data\Default\Network\Network Action Predictor";
-        public const string CHROME_USER_DATA_PATH = @"Google\Chrome\User Data\Default\Cache";
+        public const string CHROME_CACHE_PATH = @"Google\Chrome\User Data\Default\Cache";
         public const string CHROME_CODE_CACHE_PATH = @"Google\Chrome\User Data\Default\Code Cache";
         public const string CHROME_DAWN_PATH = @"Google\Chrome\User Data\Default\DawnCache";
         public const string CHROME_SHADER_CACHE_PATH = @"Google\Chrome\User Data\ShaderCache";
@@ -62,18 +62,18 @@ namespace SystemUtilities.Tools
 
         // Edge: the executable relative to Program Files (x86), the rest to the local application data folder
         public const string EDGE_EXE_PATH = @"Microsoft\Edge\Application\msedge.exe";
-        public const string EDGE_PATH = @"Microsoft\Edge\User Data\Default\History";
-        public const string EDGE_USER_DATA_PATH = @"Microsoft\Edge\User Data\Default\Cache";
-        public const string EDGE_BROWSER_MODEL_PATH = @"Microsoft\Edge\User Data\Default\Code Cache";
-        public const string EDGE_TEMP_PATH = @"Microsoft\Edge\User Data\Default\GPUCache";
+        public const string EDGE_HISTORY_PATH = @"Microsoft\Edge\User Data\Default\History";
+        public const string EDGE_CACHE_PATH = @"Microsoft\Edge\User Data\Default\Cache";
+        public const string EDGE_CODE_CACHE_PATH = @"Microsoft\Edge\User Data\Default\Code Cache";
+        public const string EDGE_GPU_CACHE_PATH = @"Microsoft\Edge\User Data\Default\GPUCache";
         public const string EDGE_WEBSITES_CACHE_PATH = @"Microsoft\Edge\User Data\Default\Service Worker\CacheStorage";
         public const string EDGE_SITES_CACHE_PATH = @"Microsoft\Edge\User Data\Default\Service Worker\ScriptCache";
 
         // Language.Instance key of the question whether to close the open browsers; {0} lists them
-        public const string MESSAGE_ESTIMATED_TIME = "filecleanup_browsers_open_confirmation";
+        public const string BROWSERS_OPEN_CONFIRMATION = "filecleanup_browsers_open_confirmation";
         public const string STRING_SEPARATOR = ", ";
         // Processes whose names hold this belong to other programs (Edge's WebView2), not to a browser
-        public const string SPLIT = "webview";
+        public const string EXCLUDED_PROCESS_NAME = "webview";
         public const string COMMA = ",";
     }
 }

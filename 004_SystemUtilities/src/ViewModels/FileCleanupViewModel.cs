@@ -217,26 +217,26 @@ namespace SystemUtilities.ViewModels
                         iconPath = tokens[1];     // The actual path is the second in the array
                     }
                 }
-                string chromePath1 = Path.Combine(localAppData, Constants.BROWSER_DATA_VENDOR_PATH);
-                // This falls back to the second vendor path whenever the first is not an existing
+                string chromeHistoryPath = Path.Combine(localAppData, Constants.CHROME_HISTORY_PATH);
+                // This falls back to the second history path whenever the first is not an existing
                 // file. The fallback is used even if it does not exist either.
-                if (!File.Exists(chromePath1))
+                if (!File.Exists(chromeHistoryPath))
                 {
-                    chromePath1 = Path.Combine(localAppData, Constants.BROWSER_DATA_VENDOR_PATH_2);
+                    chromeHistoryPath = Path.Combine(localAppData, Constants.CHROME_HISTORY_PATH_2);
                 }
-                string chromeDataPath1 = Path.Combine(localAppData, Constants.USER_DATA_PATH);
-                string chromeNetworkPath1 = Path.Combine(localAppData, Constants.NETWORK_PATH);
-                CreateBrowserCleanupSource(Constants.HISTORY, new List<string> { chromePath1, chromeDataPath1, chromeNetworkPath1 }, iconPath, BrowserType.Chrome);
+                string chromeDataPath = Path.Combine(localAppData, Constants.USER_DATA_PATH);
+                string chromeNetworkPath = Path.Combine(localAppData, Constants.NETWORK_PATH);
+                CreateBrowserCleanupSource(Constants.HISTORY, new List<string> { chromeHistoryPath, chromeDataPath, chromeNetworkPath }, iconPath, BrowserType.Chrome);
 
-                string chromeUserDataPath1 = Path.Combine(localAppData, Constants.CHROME_USER_DATA_PATH);
-                string chromeCodeCachePath1 = Path.Combine(localAppData, Constants.CHROME_CODE_CACHE_PATH);
-                string chromeDawnPath1 = Path.Combine(localAppData, Constants.CHROME_DAWN_PATH);
-                string chromeShaderCachePath1 = Path.Combine(localAppData, Constants.CHROME_SHADER_CACHE_PATH);
-                CreateBrowserCleanupSource(Constants.CACHED_FILES, new List<string> { chromeUserDataPath1, chromeCodeCachePath1, chromeDawnPath1, chromeShaderCachePath1 }, iconPath, BrowserType.Chrome);
+                string chromeCachePath = Path.Combine(localAppData, Constants.CHROME_CACHE_PATH);
+                string chromeCodeCachePath = Path.Combine(localAppData, Constants.CHROME_CODE_CACHE_PATH);
+                string chromeDawnPath = Path.Combine(localAppData, Constants.CHROME_DAWN_PATH);
+                string chromeShaderCachePath = Path.Combine(localAppData, Constants.CHROME_SHADER_CACHE_PATH);
+                CreateBrowserCleanupSource(Constants.CACHED_FILES, new List<string> { chromeCachePath, chromeCodeCachePath, chromeDawnPath, chromeShaderCachePath }, iconPath, BrowserType.Chrome);
 
-                string chromeCachePath1 = Path.Combine(localAppData, Constants.CHROME_WEBSITES_CACHE_PATH);
-                string chromeSitesCachePath1 = Path.Combine(localAppData, Constants.CHROME_SITES_CACHE_PATH);
-                CreateBrowserCleanupSource(Constants.WEBSITES_CACHE, new List<string> { chromeCachePath1, chromeSitesCachePath1 }, iconPath, BrowserType.Chrome);
+                string chromeWebsitesCachePath = Path.Combine(localAppData, Constants.CHROME_WEBSITES_CACHE_PATH);
+                string chromeSitesCachePath = Path.Combine(localAppData, Constants.CHROME_SITES_CACHE_PATH);
+                CreateBrowserCleanupSource(Constants.WEBSITES_CACHE, new List<string> { chromeWebsitesCachePath, chromeSitesCachePath }, iconPath, BrowserType.Chrome);
             }
             catch { }
         }
@@ -247,19 +247,19 @@ namespace SystemUtilities.ViewModels
             {
                 string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 string iconPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), Constants.EDGE_EXE_PATH);
-                string edgePath1 = Path.Combine(localAppData, Constants.EDGE_PATH);
-                string edgeDataPath1 = Path.Combine(localAppData, Constants.USER_DATA_PATH);
-                string edgeNetworkPath1 = Path.Combine(localAppData, Constants.NETWORK_PATH);
-                CreateBrowserCleanupSource(Constants.HISTORY, new List<string> { edgePath1, edgeDataPath1, edgeNetworkPath1 }, iconPath, BrowserType.Edge);
+                string edgeHistoryPath = Path.Combine(localAppData, Constants.EDGE_HISTORY_PATH);
+                string edgeDataPath = Path.Combine(localAppData, Constants.USER_DATA_PATH);
+                string edgeNetworkPath = Path.Combine(localAppData, Constants.NETWORK_PATH);
+                CreateBrowserCleanupSource(Constants.HISTORY, new List<string> { edgeHistoryPath, edgeDataPath, edgeNetworkPath }, iconPath, BrowserType.Edge);
 
-                string edgeUserDataPath1 = Path.Combine(localAppData, Constants.EDGE_USER_DATA_PATH);
-                string edgeBrowserPath1 = Path.Combine(localAppData, Constants.EDGE_BROWSER_MODEL_PATH);
-                string edgeTempPath1 = Path.Combine(localAppData, Constants.EDGE_TEMP_PATH);
-                CreateBrowserCleanupSource(Constants.CACHED_FILES, new List<string> { edgeUserDataPath1, edgeBrowserPath1, edgeTempPath1 }, iconPath, BrowserType.Edge);
+                string edgeCachePath = Path.Combine(localAppData, Constants.EDGE_CACHE_PATH);
+                string edgeCodeCachePath = Path.Combine(localAppData, Constants.EDGE_CODE_CACHE_PATH);
+                string edgeGpuCachePath = Path.Combine(localAppData, Constants.EDGE_GPU_CACHE_PATH);
+                CreateBrowserCleanupSource(Constants.CACHED_FILES, new List<string> { edgeCachePath, edgeCodeCachePath, edgeGpuCachePath }, iconPath, BrowserType.Edge);
 
-                string edgeCachePath1 = Path.Combine(localAppData, Constants.EDGE_WEBSITES_CACHE_PATH);
-                string edgeSitesCachePath1 = Path.Combine(localAppData, Constants.EDGE_SITES_CACHE_PATH);
-                CreateBrowserCleanupSource(Constants.WEBSITES_CACHE, new List<string> { edgeCachePath1, edgeSitesCachePath1 }, iconPath, BrowserType.Edge);
+                string edgeWebsitesCachePath = Path.Combine(localAppData, Constants.EDGE_WEBSITES_CACHE_PATH);
+                string edgeSitesCachePath = Path.Combine(localAppData, Constants.EDGE_SITES_CACHE_PATH);
+                CreateBrowserCleanupSource(Constants.WEBSITES_CACHE, new List<string> { edgeWebsitesCachePath, edgeSitesCachePath }, iconPath, BrowserType.Edge);
             }
             catch { }
         }
@@ -385,7 +385,7 @@ namespace SystemUtilities.ViewModels
             if (AnyBrowserCleanupSourceSelected() && AnyAffectedBrowserOpen())
             {
                 List<BrowserType> affectedBrowsers = GetAffectedOpenedBrowsers();
-                string dialogMessage = Language.Instance[Constants.MESSAGE_ESTIMATED_TIME];
+                string dialogMessage = Language.Instance[Constants.BROWSERS_OPEN_CONFIRMATION];
                 string browsersList = string.Join(Constants.STRING_SEPARATOR, affectedBrowsers.Select(x => x.ToString()).ToArray());
 
                 if (DialogService.ShowAcceptCancelDialog(string.Format(dialogMessage, browsersList)) == UserInput.Accept)
@@ -630,17 +630,17 @@ namespace SystemUtilities.ViewModels
         /// </summary>
         public void UpdateTotalSizeToDelete()
         {
-            long totalSin = 0;
+            long totalSize = 0;
 
             for (int i = 0; i < CleanupSources.Count; i++)
             {
                 if (CleanupSources[i].Selected)
                 {
-                    totalSin += CleanupSources[i].ByteSize;
+                    totalSize += CleanupSources[i].ByteSize;
                 }
             }
 
-            TotalSizeToDelete = totalSin;
+            TotalSizeToDelete = totalSize;
         }
 
         /// <summary>
@@ -721,8 +721,9 @@ namespace SystemUtilities.ViewModels
                 foreach (Process process in processes)
                 {
                     // Unlike IsBrowserOpen, this test does not require a window, so background
-                    // processes count as well. Names containing Constants.SPLIT are excluded.
-                    if (process.ProcessName.Contains(lowercaseBrowserName) && !process.ProcessName.Contains(Constants.SPLIT))
+                    // processes count as well. Names containing Constants.EXCLUDED_PROCESS_NAME
+                    // are excluded.
+                    if (process.ProcessName.Contains(lowercaseBrowserName) && !process.ProcessName.Contains(Constants.EXCLUDED_PROCESS_NAME))
                     {
                         return true;
                     }
@@ -741,7 +742,7 @@ namespace SystemUtilities.ViewModels
 
                 foreach (Process process in processes)
                 {
-                    if (process.ProcessName.Contains(lowercaseBrowserName) && !process.ProcessName.Contains(Constants.SPLIT))
+                    if (process.ProcessName.Contains(lowercaseBrowserName) && !process.ProcessName.Contains(Constants.EXCLUDED_PROCESS_NAME))
                     {
                         // This ends matching processes without letting them save state. It is
                         // reached only after the user has agreed to close the browsers, or when no
