@@ -267,23 +267,23 @@ namespace SystemUtilities.ViewModels
             // The product code is read between the first "{" and "}", e.g. "MsiExec.exe /X{...}";
             // if either brace is missing, Substring throws, and GetIcon's caller swallows it in
             // the per-program catch.
-            int startOfHashCode = programUninstaller.IndexOf("{", StringComparison.Ordinal) + 1;
-            int endOfHashCode = programUninstaller.IndexOf("}", StringComparison.Ordinal) - startOfHashCode;
+            int startOfProductCode = programUninstaller.IndexOf("{", StringComparison.Ordinal) + 1;
+            int productCodeLength = programUninstaller.IndexOf("}", StringComparison.Ordinal) - startOfProductCode;
 
             // Get registry key
-            string hashCode = programUninstaller.Substring(startOfHashCode, endOfHashCode).Replace("-", "");
+            string productCode = programUninstaller.Substring(startOfProductCode, productCodeLength).Replace("-", "");
 
             // Reverse groups
             int[] groups = new[] { 8, 4, 4, 2, 2, 2, 2, 2, 2, 2, 2 };
 
-            StringBuilder reversedHash = new StringBuilder();
+            StringBuilder reversedGroups = new StringBuilder();
 
             int start = 0;
             foreach (int group in groups)
             {
-                reversedHash.Append(
+                reversedGroups.Append(
                     new string(
-                        hashCode
+                        productCode
                             .Substring(start, group)
                             .Reverse()
                             .ToArray()));
@@ -291,16 +291,16 @@ namespace SystemUtilities.ViewModels
                 start += group;
             }
 
-            string reversedProperHashCode = reversedHash.ToString();
+            string reversedProductCode = reversedGroups.ToString();
 
             // Get HKEY
             RegistryKey descriptorFolder = Registry.ClassesRoot
-                .OpenSubKey("Installer\\ProductIcons\\" + reversedProperHashCode);
+                .OpenSubKey("Installer\\ProductIcons\\" + reversedProductCode);
 
             if (descriptorFolder == null)
             {
                 descriptorFolder = Registry.CurrentUser
-                    .OpenSubKey("Software\\Microsoft\\Installer\\Products\\" + reversedProperHashCode);
+                    .OpenSubKey("Software\\Microsoft\\Installer\\Products\\" + reversedProductCode);
             }
 
             if (descriptorFolder != null)

@@ -124,9 +124,9 @@ namespace SystemUtilities.ViewModels
             string clearedElements = long.Parse(data[1]).ToString();
             string scannedSize = ConvertBytesToString(long.Parse(data[2]));
 
-            string declaration = string.Format(Language.Instance["disk_cleared_message"], clearedSize, clearedElements, scannedSize);
+            string alertMessage = string.Format(Language.Instance["disk_cleared_message"], clearedSize, clearedElements, scannedSize);
 
-            DialogService.OpenJunkAlertDialog(this, declaration);
+            DialogService.OpenJunkAlertDialog(this, alertMessage);
         }
 
         public void NavigateAndSelectBrowserCleanupSources()
